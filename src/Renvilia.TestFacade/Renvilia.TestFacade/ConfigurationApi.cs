@@ -5,7 +5,6 @@ namespace Renvilia.TestFacade {
     using System.Xml.Linq;
     using Common.Configuration.SubsetsInformation;
     using Enterprise.Configuration;
-    using Enterprise.Configuration.SubsetTraits;
     using Enterprise.Configuration.Transport;
     using Enterprise.Common;
 

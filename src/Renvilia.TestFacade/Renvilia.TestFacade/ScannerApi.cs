@@ -4,11 +4,11 @@ namespace Renvilia.TestFacade {
     using Configuration.SecurityForExchange.Diagnostics;
     using KashellScanners;
     using Enterprise.Configuration;
-    using Enterprise.Configuration.SnapshotSubsets;
     using Enterprise.Common;
     using Enterprise.Common.Services;
     using Enterprise.Kashell.Interface;
     using Enterprise.ObjectStore;
+    using NotNullAttribute = Enterprise.Common.NotNullAttribute;
 
     public class ScannerApi {
 

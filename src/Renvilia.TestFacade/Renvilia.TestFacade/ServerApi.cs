@@ -15,13 +15,8 @@ namespace Renvilia.TestFacade {
     using Enterprise.Scheduling.Remote;
     using BackupServices.ClientFacade;
     using Common.Configuration.ArchiveDeparting.Transport;
-    using Common.Configuration.MessageTrace.Transport;
-    using Common.Containers;
     using Common.Dashboard;
     using Configuration.SecurityForExchange.Antispam.BusinessRules;
-    using Configuration.SecurityForExchange.Quarantine;
-    using Configuration.SecurityForExchange.Transport;
-    using Configuration.SecurityForExchange.UnknownScanResults;
     using Renvilia.Containers.TestFacade;
     using Statistics.Automation;
 

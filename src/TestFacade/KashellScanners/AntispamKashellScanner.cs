@@ -26,7 +26,7 @@ namespace Renvilia.TestFacade.KashellScanners
         protected override ScanOperationResult RunScanningCore( KashellScannerParameters parameters )
         {
             ConfigureAntispamEngine( useAntispamChecker: true );
-            return KashellScannerHelper.ScanFiles( parameters.ScanOperationParameters, ( contentId, size, subject ) => GetProcessResult( parameters, contentId, size, subject ), parameters.ThreadsCount, Arguments.ObjectStore, KashellResultsCollectionExtensions.AntivirusExpectedDetects );
+            return KashellScannerHelper.ScanFiles( parameters.ScanOperationParameters, ( contentId, size, subject ) => GetProcessResult( parameters, contentId, size, subject ), parameters.ThreadsCount, Arguments.ObjectStore, KashellResultsCollectionExtensions.AntispamExpectedDetects );
         }
 
         private ProcessResult GetProcessResult( KashellScannerParameters parameters, Guid contentId, long size, string subject )

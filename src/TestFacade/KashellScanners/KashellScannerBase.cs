@@ -1,5 +1,4 @@
 using Enterprise.Common;
-using Enterprise.Common.Patterns;
 using Enterprise.Kashell.Implementation;
 using Enterprise.Kashell.Interface;
 using InterceptorContext.MessageProperties;

@@ -1,5 +1,4 @@
 using Enterprise.Common;
-using Enterprise.Common.ExtensionAlgorithms;
 using Enterprise.Common.Kashell;
 using Enterprise.Common.Mailing;
 using Enterprise.Kashell;

@@ -16,7 +16,7 @@ namespace Renvilia.TestFacade.KashellScanners {
         }
 
         protected override ScanOperationResult RunScanningCore(KashellScannerParameters parameters) {
-            ConfigureAntispamEngine(scanEnabled: false, detectPhishing: true);
+            ConfigureAntispamEngine(useAntispamChecker: false, useStandardAntiphishingChecker: true);
             ScanOperationResult result = KashellScannerHelper
                 .ScanFiles(parameters.ScanOperationParameters, (contentId, size, subject) => GetProcessResult(parameters, contentId, size, subject), parameters.ThreadsCount, Arguments.ObjectStore, KashellResultsCollectionExtensions.AntiphishingExpectedDetects);
 
