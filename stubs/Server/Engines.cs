@@ -72,14 +72,16 @@ namespace Renvilia.Server {
         }
 
         public AntispamTransportProcessorResult Process(AntispamTransportProcessorRequest request) {
-            string body = Encoding.UTF8.GetString(_objectStore.GetContent(request.ContentId));
+            string body = _objectStore.GetText(request.ContentId);
             IAntispamGeneralSettings antispam = _configuration.Load<IAntispamGeneralSettings>();
             var verdicts = new List<(KashellResult Result, MessageHeader Header)>();
-            if (antispam.ProtectionEnabled && !antispam.KasEngineDisabled && body.Contains(Gtube)) {
-                verdicts.Add((KashellResult.Spam, new MessageHeader("X-Renvilia-Antispam", "GTUBE")));
-            }
-            if (antispam.ProtectionEnabled && _configuration.Load<IAntiphishingSettings2>().UseStandardChecker && AntiphishingEngine.HasIpHostLink(body)) {
-                verdicts.Add((KashellResult.Phishing, new MessageHeader("X-Renvilia-Antiphishing", AntiphishingEngine.VerdictName)));
+            if (antispam.ProtectionEnabled) {
+                if (!antispam.KasEngineDisabled && body.Contains(Gtube)) {
+                    verdicts.Add((KashellResult.Spam, new MessageHeader("X-Renvilia-Antispam", "GTUBE")));
+                }
+                if (_configuration.Load<IAntiphishingSettings2>().UseStandardChecker && AntiphishingEngine.HasIpHostLink(body)) {
+                    verdicts.Add((KashellResult.Phishing, new MessageHeader("X-Renvilia-Antiphishing", AntiphishingEngine.VerdictName)));
+                }
             }
             request.Properties.NewHeaders = request.Properties.NewHeaders.Concat(verdicts.Select(verdict => verdict.Header)).ToArray();
             ProcessResult result = verdicts.Count == 0
@@ -105,7 +107,7 @@ namespace Renvilia.Server {
         }
 
         public ProcessResult ScanWithHeuristics(AntispamTransportMessageProperties message, Guid mailBodyId) {
-            return Scan(Encoding.UTF8.GetString(_objectStore.GetContent(mailBodyId)));
+            return Scan(_objectStore.GetText(mailBodyId));
         }
 
         public ProcessResult ScanUrlWithWmufCheckerOnly(string url) {

@@ -150,6 +150,10 @@ namespace Renvilia.Server {
             return _objects[id];
         }
 
+        public string GetText(Guid id) {
+            return Encoding.UTF8.GetString(GetContent(id));
+        }
+
         public void Clear() {
             _objects.Clear();
         }
