@@ -39,7 +39,7 @@ namespace Renvilia.TestFacade.KashellScanners
             }
         }
 
-        protected override InterceptorType InterceptorType => InterceptorType.HttpOutput;
+        protected override InterceptorType InterceptorType => InterceptorType.Transport;
 
         private IAttachmentFilteringRule2 CreateKashellPasswordProtectedFilteringRule()
         {

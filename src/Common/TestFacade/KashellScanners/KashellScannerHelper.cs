@@ -110,7 +110,7 @@ namespace Renvilia.TestFacade.KashellScanners
             {
                 if ( !isSilentDetectEnabled )
                 {
-                    return KashellResult.NoDetect;
+                    return kashellResult;
                 }
                 return KashellResult.Error;
             }
