@@ -137,8 +137,7 @@ namespace InterceptorContext {
     using InterceptorContext.MessageProperties;
 
     public enum InterceptorType {
-        Transport,
-        HttpOutput
+        Transport
     }
 
     public interface IAntivirusTransportProcessor {
