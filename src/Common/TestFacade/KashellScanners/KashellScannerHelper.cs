@@ -49,8 +49,7 @@ namespace Renvilia.TestFacade.KashellScanners
                 }
 
                 ExecutionTimer scanTimer = new ExecutionTimer();
-                String temItem = item;
-                ProcessResult scanResult = scanTimer.MeasuredExecute( () => getScanResult( temItem ) );
+                ProcessResult scanResult = scanTimer.MeasuredExecute( () => getScanResult( item ) );
 
                 String silentDetectType = scanResult.KashellResult.GetSilentDetectType( isSilentDetectEnabled );
                 KashellResult mappedResult = MapSilentDetectResult( scanResult.KashellResult, isSilentDetectEnabled );
