@@ -91,9 +91,9 @@ namespace Renvilia.TestFacade {
         private void SetupFeatureUpdateParameters<T>(Action<IUpdateSourceSettings> setupUpdaterSettings)
                 where T : IUpdateSourceSettings {
 
-            T antivirusUpdaterSettings = _configurationManager.Load<T>();
-            setupUpdaterSettings(antivirusUpdaterSettings);
-            _configurationManager.Save(antivirusUpdaterSettings);
+            T updaterSettings = _configurationManager.Load<T>();
+            setupUpdaterSettings(updaterSettings);
+            _configurationManager.Save(updaterSettings);
         }
 
         private UpdateResultCode? RunAndWaitUpdateTask<TUpdateStatusSubset>(
