@@ -40,7 +40,7 @@ namespace Renvilia.TestFacade.KashellScanners
             }
             finally
             {
-                RestoreSettings();
+                RestoreAntispamSettings();
             }
         }
 
@@ -85,7 +85,7 @@ namespace Renvilia.TestFacade.KashellScanners
             _antiphishingSettings = Arguments.ConfigurationManager.Load<IAntiphishingSettings2>();
         }
 
-        private void RestoreSettings()
+        private void RestoreAntispamSettings()
         {
             Guard.CheckTrue( _antispamGeneralSettings != null && _antiphishingSettings != null, $"{nameof(RememberAntispamSettings)}() should be called before RestoreAntispamSettings()." );
             Arguments.ConfigurationManager.Save( _antispamGeneralSettings );
