@@ -13,7 +13,7 @@ namespace Renvilia.TestFacade {
         private readonly ISettingsService _settingsTransport;
 
         // ReSharper disable once CollectionNeverUpdated.Local
-        private readonly SubsetDescription[] _subsetDescriptionProvider =
+        private readonly SubsetDescription[] _subsetDescriptions =
                 new SubsetDescriptionProvider().ToArray();
 
         public ConfigurationApi(ISettingsService settingsTransport) {
@@ -85,12 +85,12 @@ namespace Renvilia.TestFacade {
         }
 
         private Type GetSubsetTypeByName(string subsetName) {
-            Type[] type = _subsetDescriptionProvider.Select(subsetInfo => subsetInfo.Type).Where(
+            Type[] types = _subsetDescriptions.Select(subsetInfo => subsetInfo.Type).Where(
                     subsetType => String.Compare(subsetName, subsetType.Name, StringComparison.Ordinal) == 0).ToArray();
 
-            Guard.CheckTrue(type.Length == 1, "Specified subset type name " + subsetName + " is unknown");
+            Guard.CheckTrue(types.Length == 1, "Specified subset type name " + subsetName + " is unknown");
 
-            return type.Single();
+            return types.Single();
         }
     }
 }
